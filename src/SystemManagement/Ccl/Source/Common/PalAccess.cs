@@ -1,0 +1,7 @@
+namespace Keysight.SA.Ccl.Common
+{
+    internal enum PalAssemblyType
+    {
+        None, ACCL, CCL,
+    }
+}
