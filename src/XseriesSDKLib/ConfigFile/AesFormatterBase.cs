@@ -155,7 +155,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 			var buffer = new List<byte>();
 
 			Int32 dataTypeInt = (Int32)entry.DataType;
-			if (entry.DataType == ConfigDataEntry.ConfigDataType.Unknown)
+			if (entry.DataType == ConfigDataType.Unknown)
 			{
 				var unknownEntry = entry as ConfigDataUnknownEntry;
 				if (unknownEntry != null)
