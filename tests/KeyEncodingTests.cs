@@ -38,6 +38,9 @@ namespace Keysight.SA.Ccl.Tests
             Assert.IsType<UnknownSSKey>(key);
             Assert.False(key.IsValid);
             Assert.Equal(data, key.Encode());
+
+            byte[] unknownField = { 9, 77, 0, 0, 0 };
+            Assert.Equal(unknownField, SecureStorageKey.CreateSecureStorageKey(unknownField).Encode());
         }
 
         [Fact]
@@ -60,6 +63,19 @@ namespace Keysight.SA.Ccl.Tests
             Assert.True(decoded.IsValid);
             Assert.Equal(value, decoded.Value);
             Assert.Equal(0, entry.CompareTo(decoded));
+        }
+
+        [Fact]
+        public void DamagedEntryGetsTheDefaultKey()
+        {
+            byte[] data = new ConfigSSEntry(new InstSSKey(SecureStorageFieldKey.MfgModel), "N9040B").EntryToBytes();
+            data[0] = 200;
+
+            var decoded = new ConfigSSEntry(data);
+
+            Assert.False(decoded.IsValid);
+            Assert.IsType<UnknownSSKey>(decoded.Key);
+            Assert.Contains("Value=<null>", decoded.ToString());
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Keysight.SA.Ccl.Pal;
 using Keysight.SA.Ccl.SystemManagement;
 using Xunit;
@@ -70,6 +71,30 @@ namespace Keysight.SA.Ccl.Tests
             Assert.Equal(new object[] { "calibrated" }, stream.Retrieve(typeof(string)).ToArray());
             Assert.Equal(new object[] { time }, stream.Retrieve(typeof(DateTime)).ToArray());
             Assert.Equal(0, stream.Count);
+        }
+
+        [Fact]
+        public void WriteWhileAnotherThreadAdds()
+        {
+            InstrSpecificStream stream = SecureStorage.InstrSpecific;
+            Task adding = Task.Run(() =>
+            {
+                for (int i = 0; i < 1000000; i++)
+                {
+                    stream.Add(i);
+                    if (stream.Count > 10)
+                    {
+                        stream.Clear();
+                    }
+                }
+            });
+
+            while (!adding.IsCompleted)
+            {
+                stream.Write();
+            }
+
+            adding.Wait();
         }
 
         [Fact]

@@ -173,7 +173,7 @@ namespace Keysight.SA.Ccl.Pal
         // Serialize instr-specific data out to legacy secure storage, to the active area and its mirror.
         // It returns the number of bytes available for the app to use,
         // which is 31728 minus the number of bytes of instr-specific data
-        // that are currently saved.
+        // that are currently saved, or int.MinValue when neither area saved them.
         public int Write()
         {
             bool rc = false;
@@ -188,9 +188,12 @@ namespace Keysight.SA.Ccl.Pal
                     // Serialize.
                     BinaryFormatter bf = new BinaryFormatter();
                     bf.Binder = new AcclDesktopApplicationSpecificBinder();
-                    foreach (object o in _cache)
+                    lock (_stateLock)
                     {
-                        bf.Serialize(ms, o);
+                        foreach (object o in _cache)
+                        {
+                            bf.Serialize(ms, o);
+                        }
                     }
 
                     // Commit.
@@ -231,7 +234,8 @@ namespace Keysight.SA.Ccl.Pal
                 }
 		
                 // Return available size.
-                retval = StorageQuota - seq_arr.Length;
+                if (rc)
+                    retval = StorageQuota - seq_arr.Length;
             }
 
             return retval;
@@ -242,19 +246,22 @@ namespace Keysight.SA.Ccl.Pal
         public override string ToString()
         {
             StringBuilder sb = new StringBuilder();
-            sb.AppendFormat("Count={0}: ", _cache.Count);
-            bool first = true;
-            foreach (object data in _cache)
+            lock (_stateLock)
             {
-                if (first)
+                sb.AppendFormat("Count={0}: ", _cache.Count);
+                bool first = true;
+                foreach (object data in _cache)
                 {
-                    first = false;
+                    if (first)
+                    {
+                        first = false;
+                    }
+                    else
+                    {
+                        sb.Append(", ");
+                    }
+                    sb.Append(data.GetType().Name);
                 }
-                else
-                {
-                    sb.Append(", ");
-                }
-                sb.Append(data.GetType().Name);
             }
             return sb.ToString();
         }

@@ -247,7 +247,7 @@ namespace Keysight.SA.Ccl.Common
             }
 
             _lowestFixedDisk = null;
-            foreach (var pair in ideHddInfo)
+            foreach (var pair in _hddInfo)
             {
                 _lowestFixedDisk = pair.Value;
                 DiagUtils.ReportDebugMessage("Lowest HDD: " + pair.Value.ToString(),

@@ -84,7 +84,7 @@ namespace Keysight.SA.Ccl.ConfigFile
             // Scope
             encodedKey.Add(this is UnknownSSKey ? (byte)((UnknownSSKey)this).RawScope : (byte)Scope);
             // Field
-            encodedKey.AddRange(BitConverter.GetBytes((int)Field));
+            encodedKey.AddRange(BitConverter.GetBytes(this is UnknownSSKey ? ((UnknownSSKey)this).RawField : (int)Field));
             EncodeKeyData(encodedKey);
 
             return encodedKey.ToArray();
@@ -350,7 +350,7 @@ namespace Keysight.SA.Ccl.ConfigFile
                 return compare;
             }
 
-            compare = ProcessConfigName.CompareTo(actualOther.ProcessConfigName);
+            compare = FieldUtil.CompareStrings(ProcessConfigName, actualOther.ProcessConfigName);
             if (compare != 0)
             {
                 return compare;

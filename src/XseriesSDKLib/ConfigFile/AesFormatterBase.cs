@@ -502,7 +502,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 					return mainHdd.SerialNumber;
 
 				WMIQuery.InstCpuInfo mainCpu = WMIQuery.Instance.MainCpuInfo;
-				if (!string.IsNullOrEmpty(mainCpu.SystemName))
+				if (mainCpu != null && !string.IsNullOrEmpty(mainCpu.SystemName))
 					return mainCpu.SystemName;
 
 				// these are secondary options, but some hardware doesn't return good HDD serial numbers and

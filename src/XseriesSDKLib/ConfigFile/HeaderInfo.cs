@@ -56,7 +56,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 		public byte[] Encode()
 		{
 			var buffer = new List<byte>();
-			buffer.Add((Byte)HeaderType);
+			buffer.Add(this is UnknownHeaderInfo ? (Byte)((UnknownHeaderInfo)this).RawHeaderType : (Byte)HeaderType);
 			
 			EncodeHeaderData(buffer);
 

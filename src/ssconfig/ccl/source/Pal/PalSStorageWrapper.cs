@@ -107,7 +107,7 @@ namespace Keysight.SA.Ccl.Pal
         /// <returns></returns>
         internal static bool ReadArea(HppPalSStorageAreaId areaId, out byte[] data, ref uint size)
         {
-            data = null;
+            data = new byte[size];
             switch (HppAccess.PalType)
             {
                     case PalAssemblyType.None:

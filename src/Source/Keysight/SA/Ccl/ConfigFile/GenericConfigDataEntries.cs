@@ -493,6 +493,7 @@ namespace Keysight.SA.Ccl.ConfigFile
             catch(Exception exc)
             {
                 DiagUtils.ReportExecption("Could not decode configuration file field as Key/Value pair", exc, "Data Type: " + DataType.ToString());
+                Key = Key ?? CreateDefaultKey();
                 IsValid = false;
             }
 
@@ -544,7 +545,7 @@ namespace Keysight.SA.Ccl.ConfigFile
                 compare = 1;
             }
             if (compare != 0) { return compare; }
-            compare = this.Key.CompareTo(otherAsKeyValEntry.Key);
+            compare = FieldUtil.CompareFields(this.Key, otherAsKeyValEntry.Key);
             if (compare != 0) { return compare; }
 
             // Compare values
