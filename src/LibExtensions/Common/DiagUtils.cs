@@ -60,7 +60,7 @@ namespace Keysight.SA.Ccl.Common
         /// <param name="title">What went wrong.</param>
         /// <param name="exception">The exception.</param>
         /// <param name="details">The details, if any.</param>
-        public static void ReportExecption(string title, Exception exception, string details = null)
+        public static void ReportException(string title, Exception exception, string details = null)
         {
             Trace.TraceError(FormatMessage(title, details, exception));
         }

@@ -113,7 +113,7 @@ namespace Keysight.SA.Ccl.Common
                 }
                 catch (Exception ex)
                 {
-                    DiagUtils.ReportExecption(GetType().Name + "Initialization", ex, "Error getting system info");
+                    DiagUtils.ReportException(GetType().Name + "Initialization", ex, "Error getting system info");
                 }
                 finally
                 {
@@ -160,7 +160,7 @@ namespace Keysight.SA.Ccl.Common
             }
             catch (Exception ex)
             {
-                DiagUtils.ReportExecption(GetType().Name + "InitMacInfo()", ex, "Error getting MAC info");
+                DiagUtils.ReportException(GetType().Name + "InitMacInfo()", ex, "Error getting MAC info");
             }
 
             // calc lowest mac to the alpha-numeric mac
@@ -197,7 +197,7 @@ namespace Keysight.SA.Ccl.Common
             }
             catch (Exception ex)
             {
-                DiagUtils.ReportExecption(GetType().Name + "InitCPUInfo()", ex, "Error getting CPU info");
+                DiagUtils.ReportException(GetType().Name + "InitCPUInfo()", ex, "Error getting CPU info");
             }
 
             // calc main CPU (which is the lowest)
@@ -243,7 +243,7 @@ namespace Keysight.SA.Ccl.Common
             }
             catch (Exception ex)
             {
-                DiagUtils.ReportExecption(GetType().Name + "InitHddInfo()", ex, "Error getting Hard Disk info");
+                DiagUtils.ReportException(GetType().Name + "InitHddInfo()", ex, "Error getting Hard Disk info");
             }
 
             _lowestFixedDisk = null;

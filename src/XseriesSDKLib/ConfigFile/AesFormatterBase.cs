@@ -107,7 +107,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 			}
 			catch (Exception ex)
 			{
-				DiagUtils.ReportExecption(debugContext, ex);
+				DiagUtils.ReportException(debugContext, ex);
 			}
 		}
 
@@ -142,7 +142,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 			}
 			catch (Exception ex)
 			{
-				DiagUtils.ReportExecption(debugContext, ex, "Failed to get config data entry");
+				DiagUtils.ReportException(debugContext, ex, "Failed to get config data entry");
 				noIssues = false;
 			}
 
@@ -273,7 +273,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 				}
 				catch (Exception ex)
 				{
-					DiagUtils.ReportExecption(debugContext, ex);
+					DiagUtils.ReportException(debugContext, ex);
 				}
 			}
 			return encryptedData;
@@ -306,7 +306,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 				}
 				catch (Exception ex)
 				{
-					DiagUtils.ReportExecption(debugContext, ex);
+					DiagUtils.ReportException(debugContext, ex);
 					return false;
 				}
 			}

@@ -54,7 +54,7 @@ namespace Keysight.SA.Ccl.ConfigFile
             }
             catch (Exception exc)
             {
-                DiagUtils.ReportExecption("Error decoding field information", exc, "Field: " + name);
+                DiagUtils.ReportException("Error decoding field information", exc, "Field: " + name);
                 success = false;
                 value = null;
             }

@@ -94,7 +94,7 @@ namespace Keysight.SA.Ccl.ConfigFile
             }
             catch (Exception exc)
             {
-                DiagUtils.ReportExecption("Could not write file", exc, "Filename: " + filename);
+                DiagUtils.ReportException("Could not write file", exc, "Filename: " + filename);
             }
             finally
             {
@@ -153,7 +153,7 @@ namespace Keysight.SA.Ccl.ConfigFile
             }
             catch (Exception exc)
             {
-                DiagUtils.ReportExecption("Failure reading file", exc, filename);
+                DiagUtils.ReportException("Failure reading file", exc, filename);
                 success = false;
             }
             finally

@@ -492,7 +492,7 @@ namespace Keysight.SA.Ccl.ConfigFile
             }
             catch(Exception exc)
             {
-                DiagUtils.ReportExecption("Could not decode configuration file field as Key/Value pair", exc, "Data Type: " + DataType.ToString());
+                DiagUtils.ReportException("Could not decode configuration file field as Key/Value pair", exc, "Data Type: " + DataType.ToString());
                 Key = Key ?? CreateDefaultKey();
                 IsValid = false;
             }
@@ -711,7 +711,7 @@ namespace Keysight.SA.Ccl.ConfigFile
                     }
                     catch (Exception exc)
                     {
-                        DiagUtils.ReportExecption("Converting byte[] to string for " + DataType.ToString(), exc, null);
+                        DiagUtils.ReportException("Converting byte[] to string for " + DataType.ToString(), exc, null);
                         value = null;
                         success = false;
                     }
