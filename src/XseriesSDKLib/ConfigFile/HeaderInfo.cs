@@ -168,7 +168,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 			int offset = 0;
 			if (FieldUtil.TryGetString(data, "XSeries Label", ref offset, out temp) && temp == XSeriesLabel)
 			{
-				CpuProcssorId = FieldUtil.TryGetString(data, "CpuProcssorId", ref offset, out temp) ? temp : String.Empty;
+				CpuProcessorId = FieldUtil.TryGetString(data, "CpuProcessorId", ref offset, out temp) ? temp : String.Empty;
 				CpuUniqueId = FieldUtil.TryGetString(data, "CpuUniqueId", ref offset, out temp) ? temp : String.Empty;
 				HddModel = FieldUtil.TryGetString(data, "HddModel", ref offset, out temp) ? temp : String.Empty;
 				HddSerialNumber = FieldUtil.TryGetString(data, "HddSerialNumber", ref offset, out temp) ? temp : String.Empty;
@@ -178,7 +178,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 			else
 			{
 				DiagUtils.ReportError("Error decoding header information, bad header format");
-				CpuProcssorId = String.Empty;
+				CpuProcessorId = String.Empty;
 				CpuUniqueId = String.Empty;
 				HddModel = String.Empty;
 				HddSerialNumber = String.Empty;
@@ -189,7 +189,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 		
 		public CpuHddMacHeaderInfo() : base(HeaderTypeEnum.CpuHddMac)
 		{
-			CpuProcssorId = WMIQuery.Instance.MainCpuInfo.ProcessorId;
+			CpuProcessorId = WMIQuery.Instance.MainCpuInfo.ProcessorId;
 			CpuUniqueId = WMIQuery.Instance.MainCpuInfo.UniqueId;
 			HddModel = WMIQuery.Instance.MainHddInfo.Model;
 			HddSerialNumber = WMIQuery.Instance.MainHddInfo.SerialNumber;
@@ -197,7 +197,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 			SystemName = WMIQuery.Instance.MainCpuInfo.SystemName;
 		}
 
-		public string CpuProcssorId { get; private set; }
+		public string CpuProcessorId { get; private set; }
 		public string CpuUniqueId { get; private set; }
 		public string HddModel { get; private set; }
 		public string HddSerialNumber { get; private set; }
@@ -208,7 +208,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 		protected override void EncodeHeaderData(List<byte> encodedHeader)
 		{
 			FieldUtil.AddStringToBytes(XSeriesLabel, encodedHeader);
-			FieldUtil.AddStringToBytes(CpuProcssorId, encodedHeader);
+			FieldUtil.AddStringToBytes(CpuProcessorId, encodedHeader);
 			FieldUtil.AddStringToBytes(CpuUniqueId, encodedHeader);
 			FieldUtil.AddStringToBytes(HddModel, encodedHeader);
 			FieldUtil.AddStringToBytes(HddSerialNumber, encodedHeader);
@@ -226,7 +226,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 
 			// CPU Processor Id and UniqueId are the most reliable values. Some computers don't provide accurate
 			// HDD or operating system info
-			if (IsMatch(CpuProcssorId, WMIQuery.Instance.MainCpuInfo.ProcessorId) && 
+			if (IsMatch(CpuProcessorId, WMIQuery.Instance.MainCpuInfo.ProcessorId) && 
 				IsMatch(CpuUniqueId, WMIQuery.Instance.MainCpuInfo.UniqueId))
 				return true;
 			if (IsMatch(HddModel, WMIQuery.Instance.MainHddInfo.Model) &&
@@ -234,7 +234,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 				return true;
 			if (IsMatch(MacAddress, WMIQuery.Instance.LowestMacAddress))
 			{
-				if (IsMatch(CpuProcssorId, WMIQuery.Instance.MainCpuInfo.ProcessorId))
+				if (IsMatch(CpuProcessorId, WMIQuery.Instance.MainCpuInfo.ProcessorId))
 					return true;
 				if (IsMatch(HddModel, WMIQuery.Instance.MainHddInfo.Model))
 					return true;
@@ -250,7 +250,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 			get
 			{
 				var message = new StringBuilder();
-				message.AppendFormat("CPU={0}", FieldUtil.FieldToDisplayString(CpuProcssorId));
+				message.AppendFormat("CPU={0}", FieldUtil.FieldToDisplayString(CpuProcessorId));
 				message.AppendFormat(", CPU Unique Id={0}", FieldUtil.FieldToDisplayString(CpuUniqueId));
 				message.AppendFormat(", HDD={0}", FieldUtil.FieldToDisplayString(HddModel));
 				message.AppendFormat(", HDD SerNum={0}", FieldUtil.FieldToDisplayString(HddSerialNumber));
@@ -282,7 +282,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 			if (result != 0)
 				return result;
 
-			result = FieldUtil.CompareStrings(this.CpuProcssorId, cpuHeader.CpuProcssorId);
+			result = FieldUtil.CompareStrings(this.CpuProcessorId, cpuHeader.CpuProcessorId);
 			if (result != 0)
 				return result;
 
