@@ -20,12 +20,12 @@ namespace Keysight.SA.Ccl.ConfigFile
 
 		public static HeaderInfo DecodeHeader(byte[] data)
 		{
-			HeaderTypeEnum recordVersion = HeaderTypeEnum.Unknown;
-			int rawHeaderType = (int)recordVersion;
+			HeaderTypeEnum headerType = HeaderTypeEnum.Unknown;
+			int rawHeaderType = (int)headerType;
 			if (data.Length > 0)
 			{
 				rawHeaderType = data[0];
-				recordVersion = ToVersion(rawHeaderType);
+				headerType = ToHeaderType(rawHeaderType);
 			}
 
 			byte[] dataOnly = null;
@@ -39,7 +39,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 				dataOnly = new byte[0];
 
 			HeaderInfo info = null;
-			switch (recordVersion)
+			switch (headerType)
 			{
 				case HeaderTypeEnum.Unknown:
 					info = new UnknownHeaderInfo(rawHeaderType, dataOnly);
@@ -63,10 +63,10 @@ namespace Keysight.SA.Ccl.ConfigFile
 			return buffer.ToArray();
 		}
 
-		protected static HeaderTypeEnum ToVersion(int versionAsInt)
+		protected static HeaderTypeEnum ToHeaderType(int headerTypeAsInt)
 		{
 			foreach (HeaderTypeEnum value in Enum.GetValues(typeof(HeaderTypeEnum)))
-				if ((int)value == versionAsInt)
+				if ((int)value == headerTypeAsInt)
 					return value;
 
 			return HeaderTypeEnum.Unknown;
