@@ -124,7 +124,7 @@ namespace Keysight.SA.Ccl.Pal
 
         public ArrayList Retrieve(Type type)
         {
-            ArrayList retublist = new ArrayList();
+            ArrayList retList = new ArrayList();
             List<object> newcache;
 
             lock (_stateLock)
@@ -135,7 +135,7 @@ namespace Keysight.SA.Ccl.Pal
                 {
                     if (value.GetType() == type)
                     {
-                        retublist.Add(value);
+                        retList.Add(value);
                     }
                     else
                     {
@@ -144,7 +144,7 @@ namespace Keysight.SA.Ccl.Pal
                 }
             }
 
-            return retublist;
+            return retList;
         }
 
         public IEnumerable<Type> TypeList
@@ -158,10 +158,10 @@ namespace Keysight.SA.Ccl.Pal
                 {
                     foreach (Object o in _cache)
                     {
-                        Type elet = o.GetType();
-                        if (!typelist.Contains(elet))
+                        Type elementType = o.GetType();
+                        if (!typelist.Contains(elementType))
                         {
-                            typelist.Add(elet);
+                            typelist.Add(elementType);
                         }
                     }
                 }

@@ -96,17 +96,17 @@ namespace Keysight.SA.Ccl.ConfigFile
 
         internal static SecureStorageFieldKey ToFieldKey(int keyAsInt)
         {
-            var structKey = SecureStorageFieldKey.Unknown;
+            var fieldKey = SecureStorageFieldKey.Unknown;
             foreach (SecureStorageFieldKey field in Enum.GetValues(typeof(SecureStorageFieldKey)))
             {
                 if ((int)field == keyAsInt)
                 {
-                    structKey = field;
+                    fieldKey = field;
                     break;
                 }
             }
 
-            return structKey;
+            return fieldKey;
         }
 
         internal static SecureStorageFieldScope ToScope(int scopeAsInt)
