@@ -126,7 +126,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 
         public override string ToString()
         {
-            return String.Format("Scope={0}: Field={1}", new object[] { Scope, Field });
+            return String.Format("Scope={0}: Field={1}", Scope, Field);
         }
 
         public int CompareTo(SecureStorageKey other)

@@ -200,7 +200,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 				currentBufferLength = Int16.MaxValue;
 
 			// First 2 bytes of each record contain the number of bytes in the rest of the record
-			file.Write(BitConverter.GetBytes((Int16)currentBufferLength), 0, (int)sizeof(Int16));
+			file.Write(BitConverter.GetBytes((Int16)currentBufferLength), 0, sizeof(Int16));
 
 			// Write the bytes that contain the raw ConfigDataEntry
 			file.Write(entry, 0, currentBufferLength);
@@ -348,8 +348,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 					if (_aes == null)
 						Initialize();
 
-					var encryptor = _aes.CreateEncryptor(_aes.Key, _aes.IV);
-					return encryptor;
+					return _aes.CreateEncryptor(_aes.Key, _aes.IV);
 				}
 			}
 
@@ -360,8 +359,7 @@ namespace Keysight.SA.Ccl.ConfigFile
 					if (_aes == null)
 						Initialize();
 					
-					var decryptor = _aes.CreateDecryptor(_aes.Key, _aes.IV);
-					return decryptor;
+					return _aes.CreateDecryptor(_aes.Key, _aes.IV);
 				}
 			}
 

@@ -56,7 +56,7 @@ namespace Keysight.SA.Ccl.ConfigFile
         /// <returns>True if data type is valid, false otherwise.</returns>
         /// <remarks>
         /// This method always creates a file field entry. If the data type is not valid
-        /// it defaults to <see cref="ConfigTokenType.Unknown"/>. Likewise, if data cannot
+        /// it defaults to <see cref="ConfigDataType.Unknown"/>. Likewise, if data cannot
         /// be decoded as a known type, the entry defaults to 'unknown'. This function
         /// returns true if both tests pass.
         /// </remarks>
