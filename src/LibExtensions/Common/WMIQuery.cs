@@ -213,7 +213,7 @@ namespace Keysight.SA.Ccl.Common
 
         private void InitHddInfo()
         {   
-            SortedList<uint, InstDiskDriveInfo> ideHddInfo = new SortedList<uint, InstDiskDriveInfo>();
+            SortedList<uint, InstDiskDriveInfo> allHddInfo = new SortedList<uint, InstDiskDriveInfo>();
 
             try
             {   
@@ -223,10 +223,10 @@ namespace Keysight.SA.Ccl.Common
                 { 
                     DebugPrintWmiObj("HDD", wmiObj);
                     InstDiskDriveInfo driveInfo = new InstDiskDriveInfo(wmiObj);
-                    ideHddInfo.Add(driveInfo.Index, driveInfo);
+                    allHddInfo.Add(driveInfo.Index, driveInfo);
                 }
 
-                foreach (var kvp in ideHddInfo)
+                foreach (var kvp in allHddInfo)
                 {
                     var driveInfo = kvp.Value;
                     if (!driveInfo.InterfaceType.Contains("USB") && !driveInfo.Removable)
